@@ -1,0 +1,14 @@
+namespace InstallersCommonClasses
+{
+    /// <summary>
+    /// Values of the first command-line argument; matching is case-sensitive.
+    /// </summary>
+    static class Commands
+    {
+        public const string Install = "install";
+        public const string Uninstall = "uninstall";
+        public const string ComparePacakageInstalled = "comparePacakageInstalled";
+        public const string LaunchApp = "launchApp";
+        public const string RestoredSideloadMode = "restoredSideloadMode";
+    }
+}

@@ -1,0 +1,9 @@
+namespace Spot.Sockets
+{
+    public class SocketCmdResult
+    {
+        public SocketCmdResult() { }
+        public string Status;
+        public string Content;
+    }
+}
