@@ -23,10 +23,10 @@ namespace SpotUWPLauncher
                 CopyEmbeddedFiles();
 
                 OnProgressChanged(10);
-                await UninstallPackage();
+                await RunUninstall(PACKAGE_INSTALLER_FILE_NAME, true, ResourcesUtils.GetStringResource("UninstallationProgress_UninstallingPackage"));
 
                 OnProgressChanged(50);
-                await UninstallService();
+                await RunUninstall(SERVICE_INSTALLER_FILE_NAME, false, ResourcesUtils.GetStringResource("UninstallationProgress_UninstallingService"));
             }
             catch (Exception)
             {
@@ -45,30 +45,19 @@ namespace SpotUWPLauncher
             return returnValue;
         }
 
-        private async Task UninstallPackage()
+        /// <summary>
+        /// Runs the sub-installer's uninstall command and throws when it does not return 0.
+        /// </summary>
+        private async Task RunUninstall(string fileName, bool readOutput, string progressMessage)
         {
-            WriteLog(ResourcesUtils.GetStringResource("UninstallationProgress_UninstallingPackage"), false);
+            WriteLog(progressMessage, false);
             int exitCode = await Task.Run<int>(() =>
             {
-                return LaunchSubprocess(PACKAGE_INSTALLER_FILE_NAME, "uninstall", true);
+                return LaunchSubprocess(fileName, "uninstall", readOutput);
             });
             if (exitCode != 0)
             {
-                WriteLog($@"Error uninstalling package", true);
-                throw new Exception();
-            }
-        }
-
-        private async Task UninstallService()
-        {
-            WriteLog(ResourcesUtils.GetStringResource("UninstallationProgress_UninstallingService"), false);
-            int exitCode = await Task.Run<int>(() =>
-            {
-                return LaunchSubprocess(SERVICE_INSTALLER_FILE_NAME, "uninstall", false);
-            });
-            if (exitCode != 0)
-            {
-                WriteLog($@"Error uninstalling service", true);
+                WriteLog($@"Error uninstalling with {fileName}", true);
                 throw new Exception();
             }
         }
