@@ -37,6 +37,12 @@ namespace ServiceInstaller.Functions
                 Program.Log.WriteLog("Full Stacktrace: " + ex.StackTrace, true);
                 return 1;
             }
+            finally
+            {
+                // Runs on both success and failure so the unpacked tool never stays in the temp
+                // folder.
+                _embeddedFiles.RemoveEmbeddedFile(Install.INSTALLUTIL_FILE_NAME);
+            }
 
             return  0;
         }
