@@ -333,7 +333,7 @@ namespace SpotUWPLauncher
         {
             Uri uri = new Uri(settingsPageUri);
 
-            Process process = new Process();
+            using Process process = new Process();
             // Shell execute is needed so the ms-settings: scheme is opened by Windows rather than
             // treated as a file to run. A malformed string throws in the Uri constructor first.
             process.StartInfo = new ProcessStartInfo(uri.ToString())

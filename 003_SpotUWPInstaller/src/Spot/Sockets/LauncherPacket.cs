@@ -15,7 +15,10 @@ namespace Spot.Sockets
         public string FromPeerId { get; private set; }
         public byte[] Data { get; private set; }
 
-        private LauncherPacket() { }
+        private LauncherPacket(ISpotSocketsLogger logger)
+        {
+            log = logger.ForContext<LauncherPacket>();
+        }
 
         public LauncherPacket(ISpotSocketsLogger logger, byte cmd, string fromPeerId, byte[] data)
         {
@@ -25,10 +28,13 @@ namespace Spot.Sockets
             Data = data;
         }
 
-        public static LauncherPacket CreateFrom(ISocket socket)
+        public static LauncherPacket CreateFrom(ISpotSocketsLogger logger, ISocket socket)
         {
-            var packet = new LauncherPacket();
-            packet.Parse(socket);
+            var packet = new LauncherPacket(logger);
+            if (!packet.Parse(socket))
+            {
+                throw new System.Exception("Disconnected");
+            }
             return packet;
         }
 
@@ -36,8 +42,8 @@ namespace Spot.Sockets
         {
             // magic(8)+version(4)+cmd(1)+peerIdLength(4) 
             int headerSize = 17;
-            var headerBuffer = new byte[headerSize];
-            if (socket.Receive(headerBuffer) < headerSize)
+            var headerBuffer = ReceiveFully(socket, headerSize);
+            if (headerBuffer.Length < headerSize)
             {
                 log.Error("Fatal error reading header! Abort!");
                 throw new System.Exception("Disconnected");
@@ -59,8 +65,8 @@ namespace Spot.Sockets
                 FromPeerId = System.Text.Encoding.UTF8.GetString(peerIdBuffer);
             }
 
-            var dataSizeBuffer = new byte[4];
-            if (socket.Receive(dataSizeBuffer) < 4)
+            var dataSizeBuffer = ReceiveFully(socket, 4);
+            if (dataSizeBuffer.Length < 4)
             {
                 log.Error("Fatal error reading data size! Abort!");
                 return false;

@@ -14,6 +14,8 @@ namespace Spot.Sockets
         public readonly static long PINGER_TIMEOUT = 10000;
 
         private readonly object _pausePingerCountLock = new object();
+        private readonly object _stopLock = new object();
+        private readonly object _pingerLock = new object();
 
         private CancellationTokenSource PeerThreadCancellationTokenSource;
         public string PeerId { get; private set; }
@@ -104,22 +106,29 @@ namespace Spot.Sockets
         {
             log.Information("Connection ends, disposing..");
 
-            if (ClientSocket != null)
+            lock (_stopLock)
             {
-                ClientSocket.Shutdown(SocketShutdown.Both);
-                ClientSocket.Close();
-                ClientSocket = null;
-            }
+                if (ClientSocket != null)
+                {
+                    try
+                    {
+                        ClientSocket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (SocketException) { }
+                    ClientSocket.Close();
+                    ClientSocket = null;
+                }
 
-            if (PeerThreadCancellationTokenSource == null)
-            {
-                log.Warning("Stopping something not started!");
-            }
-            else
-            {
-                PeerThreadCancellationTokenSource.Cancel();
-                PeerThreadCancellationTokenSource.Dispose();
-                PeerThreadCancellationTokenSource = null;
+                if (PeerThreadCancellationTokenSource == null)
+                {
+                    log.Warning("Stopping something not started!");
+                }
+                else
+                {
+                    PeerThreadCancellationTokenSource.Cancel();
+                    PeerThreadCancellationTokenSource.Dispose();
+                    PeerThreadCancellationTokenSource = null;
+                }
             }
         }
 
@@ -146,7 +155,7 @@ namespace Spot.Sockets
                 log.Warning("Going to read the stuff!!");
                 while (!token.IsCancellationRequested)
                 {
-                    LauncherPacket packet = LauncherPacket.CreateFrom(ClientSocket);
+                    LauncherPacket packet = LauncherPacket.CreateFrom(log, ClientSocket);
                     if (PeerId == null)
                     {
                         PeerId = packet.FromPeerId;
@@ -242,15 +251,18 @@ namespace Spot.Sockets
         private void ResetPinger()
         {
             if (!USE_PINGER) return;
-            if (PingerCancellationTokenSource != null)
+            lock (_pingerLock)
             {
-                PingerCancellationTokenSource.Cancel();
-                PingerCancellationTokenSource.Dispose();
-                PingerCancellationTokenSource = null;
+                if (PingerCancellationTokenSource != null)
+                {
+                    PingerCancellationTokenSource.Cancel();
+                    PingerCancellationTokenSource.Dispose();
+                    PingerCancellationTokenSource = null;
+                }
+                PingerCancellationTokenSource = new CancellationTokenSource();
+                var token = PingerCancellationTokenSource.Token;
+                Task.Factory.StartNew(async () => { await Pinger(token); }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             }
-            PingerCancellationTokenSource = new CancellationTokenSource();
-            var token = PingerCancellationTokenSource.Token;
-            Task.Factory.StartNew(async () => { await Pinger(token); }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         private bool SendPONG(byte[] mark)

@@ -38,7 +38,6 @@ namespace Spot.Sockets
             PeerThreadFactory = peerThreadFactory;
             ConnectedPeersDict = connectedPeersDict;
             ListenersList = new List<ISocketServerListener> { listener };
-            ConnectedPeersDict = new ConcurrentDictionary<string, PeerThread>();
         }
 
         public void AddListener(ISocketServerListener listener)

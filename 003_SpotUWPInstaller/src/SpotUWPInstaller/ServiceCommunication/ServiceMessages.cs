@@ -72,9 +72,9 @@ namespace SpotUWPInstaller.ServiceCommunication
             // obtain service port once
             if (_currentPort != 0) return;
 
-            var servicePortKey = Registry.LocalMachine.OpenSubKey(LauncherKeyPath, false) ??
-                                 RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-                                     .OpenSubKey(LauncherKeyPath, false);
+            using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using var servicePortKey = Registry.LocalMachine.OpenSubKey(LauncherKeyPath, false) ??
+                                       baseKey.OpenSubKey(LauncherKeyPath, false);
 
             var controlPort = servicePortKey?.GetValue(ServicePortValueName);
             if (controlPort == null)
@@ -90,7 +90,7 @@ namespace SpotUWPInstaller.ServiceCommunication
         {
             return Task.Run(() =>
             {
-                AutoResetEvent sideloadModeSetEvent = new AutoResetEvent(false);
+                using AutoResetEvent sideloadModeSetEvent = new AutoResetEvent(false);
                 EventHandler handler = (o, e) => { sideloadModeSetEvent.Set(); };
                 _serviceListener.OnSideloadModeSet += handler;
                 _sockets.Send(ServicePeerId, LauncherServiceCmd.SET_SIDELOADMODE,
@@ -105,7 +105,7 @@ namespace SpotUWPInstaller.ServiceCommunication
         {
             return Task.Run(() =>
             {
-                AutoResetEvent sideloadModeRestoredEvent = new AutoResetEvent(false);
+                using AutoResetEvent sideloadModeRestoredEvent = new AutoResetEvent(false);
                 EventHandler handler = (o, e) => { sideloadModeRestoredEvent.Set(); };
                 _serviceListener.OnSideloadModeRestored += handler;
                 _sockets.Send(ServicePeerId, LauncherServiceCmd.RESTORE_SIDELOADMODE,
