@@ -51,8 +51,8 @@ namespace InstallersCommonClasses
 
                 // Writes the text with no separator, so callers must supply their own line break.
                 // A failed write is dropped.
-                Byte[] time = new UTF8Encoding(true).GetBytes(message);
-                LogFile.Write(time, 0, time.Length);
+                Byte[] messageBytes = new UTF8Encoding(true).GetBytes(message);
+                LogFile.Write(messageBytes, 0, messageBytes.Length);
             }
             catch (Exception) { }
         }

@@ -111,11 +111,11 @@ namespace ServiceInstaller.Functions
                 {
                     X509Certificate2 certificate = new X509Certificate2(certificatePath, "PFX_PASSWORD_PLACEHOLDER", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
 
-                    using (X509Store trustedTimeStampStore = new X509Store(StoreName.TrustedPeople, StoreLocation.LocalMachine))
+                    using (X509Store trustedPeopleStore = new X509Store(StoreName.TrustedPeople, StoreLocation.LocalMachine))
                     {
-                        trustedTimeStampStore.Open(OpenFlags.ReadWrite);
-                        trustedTimeStampStore.Add(certificate);
-                        trustedTimeStampStore.Close();
+                        trustedPeopleStore.Open(OpenFlags.ReadWrite);
+                        trustedPeopleStore.Add(certificate);
+                        trustedPeopleStore.Close();
                     }
                 }
             }

@@ -161,8 +161,8 @@ namespace PackageInstaller.Functions
 
         private void LaunchAppByProtocol()
         {
-            Uri laucherProtocol = new Uri(PackageUtils.LAUNCH_PROTOCOL);
-            Process.Start(new ProcessStartInfo { UseShellExecute = true, FileName = laucherProtocol.ToString() });
+            Uri launcherProtocol = new Uri(PackageUtils.LAUNCH_PROTOCOL);
+            Process.Start(new ProcessStartInfo { UseShellExecute = true, FileName = launcherProtocol.ToString() });
         }
 
         private void LaunchAppByKioskStarter(string kioskStarterPath)

@@ -215,7 +215,7 @@ namespace PackageInstaller.Helpers
             try
             {
                 Version packageVersion = new Version(packageVersionStr);
-                return packageVersion.CompareTo(GetPackageVersionString());
+                return packageVersion.CompareTo(GetPackageSystemVersion());
             }
             catch (Exception ex)
             {
@@ -225,7 +225,7 @@ namespace PackageInstaller.Helpers
             }
         }
 
-        private static Version GetPackageVersionString()
+        private static Version GetPackageSystemVersion()
         {
             var packageVersion = GetPackageVersion();
             // Converted to System.Version so it can be compared with the parsed argument.

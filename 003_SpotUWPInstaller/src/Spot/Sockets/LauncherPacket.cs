@@ -51,12 +51,12 @@ namespace Spot.Sockets
 
             ProtocolVersion = ByteArrayToInt(new ArraySegment<byte>(headerBuffer, 8, 4).ToArray());
             Cmd = headerBuffer[12];
-            var filIdLength = ByteArrayToInt(new ArraySegment<byte>(headerBuffer, 13, 4).ToArray());
+            var peerIdLength = ByteArrayToInt(new ArraySegment<byte>(headerBuffer, 13, 4).ToArray());
 
-            var peerIdBuffer = ReceiveFully(socket, filIdLength);
-            if (filIdLength > 0)
+            var peerIdBuffer = ReceiveFully(socket, peerIdLength);
+            if (peerIdLength > 0)
             {
-                if (peerIdBuffer.Length < filIdLength)
+                if (peerIdBuffer.Length < peerIdLength)
                 {
                     log.Error("Fatal error reading peerId! Abort!");
                     return false;
@@ -139,12 +139,12 @@ namespace Spot.Sockets
 
             // PeerId String Bytes
             byte[] peerIdBytes = System.Text.Encoding.UTF8.GetBytes(FromPeerId);
-            var lenCmdToPeerId = peerIdBytes.Length;
+            var peerIdLength = peerIdBytes.Length;
 
-            headerBytes[13] = (byte)(lenCmdToPeerId & 0xFF);
-            headerBytes[14] = (byte)((lenCmdToPeerId >> 8) & 0xFF);
-            headerBytes[15] = (byte)((lenCmdToPeerId >> 16) & 0xFF);
-            headerBytes[16] = (byte)((lenCmdToPeerId >> 24) & 0xFF);
+            headerBytes[13] = (byte)(peerIdLength & 0xFF);
+            headerBytes[14] = (byte)((peerIdLength >> 8) & 0xFF);
+            headerBytes[15] = (byte)((peerIdLength >> 16) & 0xFF);
+            headerBytes[16] = (byte)((peerIdLength >> 24) & 0xFF);
             var packet = Concat(headerBytes, peerIdBytes);
 
 

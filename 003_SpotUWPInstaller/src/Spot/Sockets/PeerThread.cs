@@ -91,8 +91,8 @@ namespace Spot.Sockets
             try
             {
                 var packet = new LauncherPacket(log, cmd, LocalPeerId, data);
-                var data2 = packet.GetBytes();
-                ClientSocket.Send(data2);
+                var packetBytes = packet.GetBytes();
+                ClientSocket.Send(packetBytes);
                 return true;
             }
             catch (Exception e)
