@@ -16,8 +16,7 @@ namespace InstallersCommonClasses
 
             var package = GetAppPackage(log);
             string userFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            string path = Path.Combine(userFolder, "AppData", "Local", "Packages", package.Id.FamilyName, "LocalState");
-            return path;
+            return Path.Combine(userFolder, "AppData", "Local", "Packages", package.Id.FamilyName, "LocalState");
         }
 
         public static Package GetAppPackage(Logs log)

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading.Tasks;
+using InstallersCommonClasses;
 using SpotUWPInstaller;
 using WPFCustomMessageBox;
 using System.Windows;
@@ -150,7 +151,7 @@ namespace SpotUWPLauncher
             {
                 // The executable path is quoted so paths with spaces stay one argument. The bool
                 // is written as True or False.
-                string args = $@"install {App.PackageVersion} ""{Assembly.GetExecutingAssembly().Location}"" {DecoupledInstaller.IsDecoupledInstaller}";
+                string args = $@"{Commands.Install} {App.PackageVersion} ""{Assembly.GetExecutingAssembly().Location}"" {DecoupledInstaller.IsDecoupledInstaller}";
 
                 return LaunchSubprocess(SERVICE_INSTALLER_FILE_NAME, args, false);
             });
@@ -176,9 +177,7 @@ namespace SpotUWPLauncher
 
                 int exitCode = await Task.Run<int>(() =>
                 {
-                    string args = "restoredSideloadMode";
-
-                    return LaunchSubprocess(SERVICE_INSTALLER_FILE_NAME, args, false);
+                    return LaunchSubprocess(SERVICE_INSTALLER_FILE_NAME, Commands.RestoredSideloadMode, false);
                 });
 
                 if (exitCode != 0)
@@ -234,7 +233,7 @@ namespace SpotUWPLauncher
 
                 int exitCode = await Task.Run<int>(() =>
                 {
-                    string args = $@"install ""{settingsFilePath}""";
+                    string args = $@"{Commands.Install} ""{settingsFilePath}""";
 
                     return LaunchSubprocess(PACKAGE_INSTALLER_FILE_NAME, args, true);
                 });
@@ -377,11 +376,9 @@ namespace SpotUWPLauncher
 
                     // Set inside the UI-thread delegate and read only after Invoke returns, so the
                     // answer is already known.
-                    bool temp = false;
                     System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
-                        new Action(() => { temp = MessageBox.Show(msj, caption, MessageBoxButton.YesNo) == MessageBoxResult.Yes; })
+                        new Action(() => { confirmed = MessageBox.Show(msj, caption, MessageBoxButton.YesNo) == MessageBoxResult.Yes; })
                     );
-                    confirmed = temp;
                 }
             }
             catch (Exception e)
@@ -457,7 +454,7 @@ namespace SpotUWPLauncher
             {
                 // The kiosk flag is written as True or False, and the starter path is quoted for
                 // spaces.
-                string args = $@"launchApp {Convert.ToBoolean(App.KioskMode)} ""{KIOSKSTARTER_FULL_PATH}""";
+                string args = $@"{Commands.LaunchApp} {App.KioskMode} ""{KIOSKSTARTER_FULL_PATH}""";
 
                 return LaunchSubprocess(PACKAGE_INSTALLER_FILE_NAME, args, true);
             });
@@ -488,7 +485,7 @@ namespace SpotUWPLauncher
 
             return await Task.Run<int>(() =>
             {
-                string args = $@"comparePacakageInstalled {App.PackageVersion}";
+                string args = $@"{Commands.ComparePacakageInstalled} {App.PackageVersion}";
 
                 return LaunchSubprocess(PACKAGE_INSTALLER_FILE_NAME, args, true);
             });

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using InstallersCommonClasses;
 using SpotUWPInstaller;
 using SpotUWPInstaller.Resources;
 
@@ -53,7 +54,7 @@ namespace SpotUWPLauncher
             WriteLog(progressMessage, false);
             int exitCode = await Task.Run<int>(() =>
             {
-                return LaunchSubprocess(fileName, "uninstall", readOutput);
+                return LaunchSubprocess(fileName, Commands.Uninstall, readOutput);
             });
             if (exitCode != 0)
             {

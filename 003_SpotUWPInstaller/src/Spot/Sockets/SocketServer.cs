@@ -178,8 +178,7 @@ namespace Spot.Sockets
                         break;
                     }
 
-                    ISocket clientSocket = null;
-                    clientSocket = ServerSocket.Accept();
+                    ISocket clientSocket = ServerSocket.Accept();
 
                     log.Debug("New client connected: {ClientSocket}", clientSocket);
 
